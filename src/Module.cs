@@ -70,10 +70,25 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int NativeGetNameAt(NameList* list, int index, sbyte** name);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	/// <summary>
+	/// Writes the layout that ReadNativeTimestamp reads: offset at byte 0, year at byte 2, then one
+	/// byte each for month, day, hour, minute, second and centisecond.
+	/// </summary>
 	[SpecialName]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe NativeTimestamp* NativeSetDateParts(NativeTimestamp* timestamp, short offset, ushort year, byte month, byte day, byte hour, byte minute, byte second, byte centisecond);
+	public static unsafe NativeTimestamp* NativeSetDateParts(NativeTimestamp* timestamp, short offset, ushort year, byte month, byte day, byte hour, byte minute, byte second, byte centisecond)
+	{
+		byte* data = (byte*)timestamp;
+		*(short*)data = offset;
+		*(ushort*)(data + 2) = year;
+		data[4] = month;
+		data[5] = day;
+		data[6] = hour;
+		data[7] = minute;
+		data[8] = second;
+		data[9] = centisecond;
+		return timestamp;
+	}
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SpecialName]
@@ -189,9 +204,24 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe NativeList* NativeGetIndexed(NativeList* list, int index, int* result);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	/// <summary>
+	/// Copies like strncpy: source up to and including its zero, count bytes at most, and zeros to
+	/// fill the rest. A source of count bytes or more gets no terminator.
+	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* NativeCopyNameBytes(sbyte* destination, sbyte* source, uint count);
+	public static unsafe sbyte* NativeCopyNameBytes(sbyte* destination, sbyte* source, uint count)
+	{
+		uint i = 0;
+		for (; i < count && source[i] != 0; i++)
+		{
+			destination[i] = source[i];
+		}
+		for (; i < count; i++)
+		{
+			destination[i] = 0;
+		}
+		return destination;
+	}
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -491,9 +521,26 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void NativeCloseNamed(NamedStore* store);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	/// <summary>
+	/// Opens the file named by the ANSI text name, for reading and writing when first is true, and
+	/// closes it again. second true means it must exist; false creates it when missing. Returns 0
+	/// with status 1, or the error's HResult with status 0.
+	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe uint NativeOpenWithFlags(bool first, bool second, sbyte* name, StatusFlag* status);
+	public static unsafe uint NativeOpenWithFlags(bool first, bool second, sbyte* name, StatusFlag* status)
+	{
+		try
+		{
+			new FileStream(new string(name), second ? FileMode.Open : FileMode.OpenOrCreate, first ? FileAccess.ReadWrite : FileAccess.Read).Close();
+			*(byte*)status = 1;
+			return 0;
+		}
+		catch (Exception exception)
+		{
+			*(byte*)status = 0;
+			return (uint)exception.HResult;
+		}
+	}
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -1153,10 +1200,45 @@ internal partial class Module
 		FillComboBoxItems(context, ref position, comboBox, 1u);
 	}
 
+	/// <summary>
+	/// Adds count strings to comboBox. position walks a table of byte offsets into context, each to
+	/// a zero-terminated ANSI string, and is left past the last entry read.
+	/// </summary>
+	public unsafe static void FillComboBoxItems(NativeContext* context, ref int* position, ComboBox comboBox, uint count)
+	{
+		for (uint i = 0; i < count; i++)
+		{
+			comboBox.Items.Add(new string((sbyte*)context + *position));
+			position++;
+		}
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static bool IsPathAccessible(string path)
 	{
 		return !TestPathError(false, path);
+	}
+
+	/// <summary>
+	/// False when path names an existing folder, or a file that opens for reading (for reading and
+	/// writing when write is true); true otherwise, a null or malformed path included.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static bool TestPathError([MarshalAs(UnmanagedType.U1)] bool write, string path)
+	{
+		if (Directory.Exists(path))
+		{
+			return false;
+		}
+		try
+		{
+			new FileStream(path, FileMode.Open, write ? FileAccess.ReadWrite : FileAccess.Read, FileShare.ReadWrite).Close();
+			return false;
+		}
+		catch (Exception)
+		{
+			return true;
+		}
 	}
 
 	/// <summary>
@@ -1238,6 +1320,17 @@ internal partial class Module
 			settings.Save();
 		}
 		return folderBrowserDialog.SelectedPath;
+	}
+
+	/// <summary>
+	/// The shared AES-128 key: 16 zeroed bytes of native memory, kept for the life of the program.
+	/// </summary>
+	private unsafe static sbyte* keyBuffer;
+
+	unsafe static Module()
+	{
+		keyBuffer = (sbyte*)Marshal.AllocHGlobal(16).ToPointer();
+		Marshal.Copy(new byte[16], 0, new IntPtr(keyBuffer), 16);
 	}
 
 	public unsafe static sbyte* GetKeyBuffer()
