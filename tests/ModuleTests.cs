@@ -180,8 +180,7 @@ public unsafe class ModuleTests : IDisposable
 		settings.Save();
 		string chosen = Path.Combine(folder, "chosen");
 		Directory.CreateDirectory(chosen);
-		string file = Path.Combine(chosen, "a.txt");
-		File.WriteAllText(file, "a");
+		string file = MakeFile(Path.Combine("chosen", "a.txt"));
 		Assert.Equal(file, Answer(file, () => Module.ShowOpenFileDialog(null, null)));
 		Assert.Equal(chosen, new PackageInfo().Signature);
 
