@@ -678,7 +678,7 @@ internal partial class Module
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SpecialName]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe LinkedNode* NativeGetAuNext(LinkedNode* node);
+	public static extern unsafe LinkedNode* NativeGetLinkedNodeNext(LinkedNode* node);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -768,7 +768,7 @@ internal partial class Module
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* NativeGetAzPointer(OffsetTable* table, uint index);
+	public static extern unsafe void* NativeGetOffsetPointer(OffsetTable* table, uint index);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -776,11 +776,11 @@ internal partial class Module
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* NativeGetBbPointer(BufferTable* table, uint index);
+	public static extern unsafe void* NativeGetBufferPointer(BufferTable* table, uint index);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* NativeGetBaPointer(BlockTable* table, uint index);
+	public static extern unsafe void* NativeGetBlockPointer(BlockTable* table, uint index);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -800,7 +800,7 @@ internal partial class Module
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* NativeGetBcPointer(ChildList* list, uint index);
+	public static extern unsafe void* NativeGetChildPointer(ChildList* list, uint index);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
