@@ -909,25 +909,25 @@ internal partial class Module
 		}
 		else
 		{
-			MemoryStream memoryStream2 = new MemoryStream();
-			CryptoStream cryptoStream2 = new CryptoStream(memoryStream2, rijndaelManaged.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
+			MemoryStream memoryStream = new MemoryStream();
+			CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndaelManaged.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
 			try
 			{
 				// The 16 extra bytes are the zero tail of the buffer, so the decryptor sees one
 				// trailing block after the real data. CryptoStream holds back the last block it is
 				// given, waiting for padding, and passes the earlier blocks through. That means
-				// all length bytes reach memoryStream2 before the final step. This relies on
+				// all length bytes reach memoryStream before the final step. This relies on
 				// length being a whole number of 16-byte blocks.
-				cryptoStream2.Write(buffer, 0, length + 16);
-				cryptoStream2.Close();
+				cryptoStream.Write(buffer, 0, length + 16);
+				cryptoStream.Close();
 			}
 			catch (CryptographicException)
 			{
 			}
 			// ToArray still returns everything written, even after a failed Close. Only the first
 			// length bytes are copied back, so any leftover bytes from the zero block are dropped.
-			byte[] decrypted = memoryStream2.ToArray();
-			memoryStream2.Close();
+			byte[] decrypted = memoryStream.ToArray();
+			memoryStream.Close();
 			Marshal.Copy(decrypted, 0, new IntPtr(data), length);
 		}
 	}
