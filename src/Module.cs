@@ -883,11 +883,8 @@ internal partial class Module
 		// The buffer is 16 bytes longer than the data. Only the decrypt path reads the extra zero
 		// bytes.
 		byte[] buffer = new byte[length + 16];
-		buffer.Initialize();
 		byte[] keyBytes = new byte[16];
-		keyBytes.Initialize();
 		byte[] ivBytes = new byte[16];
-		ivBytes.Initialize();
 		Marshal.Copy(new IntPtr(key), keyBytes, 0, 16);
 		Marshal.Copy(new IntPtr(iv), ivBytes, 0, 16);
 		Marshal.Copy(new IntPtr(data), buffer, 0, length);
