@@ -522,16 +522,16 @@ internal partial class Module
 	public static extern unsafe void NativeCloseNamed(NamedStore* store);
 
 	/// <summary>
-	/// Opens the file named by the ANSI text name, for reading and writing when first is true, and
-	/// closes it again. second true means it must exist; false creates it when missing. Returns 0
-	/// with status 1, or the error's HResult with status 0.
+	/// Opens the file named by the ANSI text name, for reading and writing when write is true, and
+	/// closes it again. mustExist false creates the file when missing. Returns 0 with status 1, or
+	/// the error's HResult with status 0.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	public static unsafe uint NativeOpenWithFlags(bool first, bool second, sbyte* name, StatusFlag* status)
+	public static unsafe uint NativeOpenWithFlags(bool write, bool mustExist, sbyte* name, StatusFlag* status)
 	{
 		try
 		{
-			new FileStream(new string(name), second ? FileMode.Open : FileMode.OpenOrCreate, first ? FileAccess.ReadWrite : FileAccess.Read).Close();
+			new FileStream(new string(name), mustExist ? FileMode.Open : FileMode.OpenOrCreate, write ? FileAccess.ReadWrite : FileAccess.Read).Close();
 			*(byte*)status = 1;
 			return 0;
 		}
